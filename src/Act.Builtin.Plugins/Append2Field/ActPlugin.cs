@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Drawing;
+using Act.UI;
+using eyHHqu3R3CkHLFxQag;
+using Localization;
+using Act.UI.Core;
+using System.Runtime.CompilerServices;
+
+namespace Append2Field
+{
+    public class ActPlugin : IPlugin
+    {
+        private ActApplication Application;
+        List<CommandBarButton> m_lstButtonsBindingViews;
+
+        #region IPlugin 成员
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnLoad(ActApplication actApp)
+        {
+            Application = actApp;
+            Application.AfterLogon += new EventHandler(Application_AfterLogon);
+            Application.BeforeLogoff += new EventHandler(Application_BeforeLogoff);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void Application_AfterLogon(object o, EventArgs s)
+        {
+            try
+            {
+                m_lstButtonsBindingViews = new List<CommandBarButton>();
+                Application.ViewLoaded -= new ViewEventHandler(Application_ViewLoaded);
+                Application.ViewLoaded += new ViewEventHandler(Application_ViewLoaded);
+
+                RegTextCommandButton(GetResourceString(0), GetButtonCaption(), GetButtonIcon(), false, AppendField_CommandClick);
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void Application_ViewLoaded(object o, ViewEventArgs s)
+        {
+            try
+            {
+                string ViewTypeName = s.View.GetType().FullName;
+                if (ViewTypeName == GetResourceString(106) || ViewTypeName == GetResourceString(184))
+                {
+                    foreach (CommandBarButton btn in m_lstButtonsBindingViews)
+                    {
+                        btn.IsVisible = true;
+                    }
+                }
+                else
+                {
+                    foreach (CommandBarButton btn in m_lstButtonsBindingViews)
+                    {
+                        btn.IsVisible = false;
+                    }
+                }
+            }
+            catch { }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void AppendField_CommandClick(string o)
+        {
+            new AppendFieldForm().ShowDialog();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void Application_BeforeLogoff(object o, EventArgs s)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void RegTextCommandButton(string parent, string cmdCaption, Icon icon, bool isSep, CommandHandler cmdHandler)
+        {
+            CommandBarButton button;
+            try
+            {
+                if (RegMainMenu(parent))
+                {
+                    UnRegMenu(parent);
+                }
+                object cbGroup = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(parent)];
+
+                button = new CommandBarButton(cmdCaption, cmdCaption, null, parent, null, null);
+                button.DisplayStyle = CommandBarControl.ItemDisplayStyle.TextOnly;
+                if (icon != null)
+                {
+                    button.Icon = icon;
+                }
+
+                button.HasSeparator = isSep;
+                Application.RegisterCommand(parent, cmdHandler, RegisterType.Global);
+                ((CommandBarControl)cbGroup).AddSubItem(button);
+                m_lstButtonsBindingViews.Add(button);
+            }
+            catch { }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool RegMainMenu(string cmdName)
+        {
+            return Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[cmdName] != null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        string ParentStr(string parent)
+        {
+            return (string)parent.Substring(0, parent.LastIndexOf(GetResourceString(292)));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void UnRegMenu(string parent)
+        {
+            Application.RevokeCommand(parent);
+
+            CommandBarControl ctlMenu;
+            ctlMenu = (CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[parent];
+            ((CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(parent)]).RemoveSubItem(ctlMenu);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnUnLoad()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetResourceString(int index)
+        {
+            return (string)v9uUsljMVyaHmhyw1X.b98CpZ0yhE(index);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetButtonCaption()
+        {
+            return (string)LocalizedStrings.GetLocalizedString();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static Icon GetButtonIcon()
+        {
+            return (Icon)LocalizedStrings.GetIcon();
+        }
+
+
+        #endregion
+    }
+}
