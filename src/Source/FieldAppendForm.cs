@@ -83,6 +83,7 @@ namespace Append2Field
                                 this.SetProgressbarDefault();
                                 return;
                             }
+                            _IsCancel = false;
                         }
 
                         this.UpDateCurrentRecord(value, fieldDescriptor, data);  

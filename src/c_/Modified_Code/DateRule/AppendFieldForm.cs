@@ -12,7 +12,7 @@ using Act.Framework.PickLists;
 using Act.Framework.MutableEntities;
 
 
-namespace Append2Field
+namespace Append2Field.DateRule
 {
     /// <summary>
     /// This is the form that will show when a user executes this Developer Tools. 

@@ -1,0 +1,23 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace eyHHqu3R3CkHLFxQag
+{
+    /// <summary>The plugin's string table, read by index.</summary>
+    internal class v9uUsljMVyaHmhyw1X
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object b98CpZ0yhE(int index)
+        {
+            switch (index)
+            {
+                case 0: return "Tools/AppendToField";
+                case 106: return "Act.UI.ContactListView";
+                case 184: return "Act.UI.ContactDetailView";
+                case 258: return "MenuBar";
+                case 292: return "/";
+                default: throw new ArgumentOutOfRangeException(nameof(index));
+            }
+        }
+    }
+}
