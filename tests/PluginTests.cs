@@ -30,9 +30,10 @@ public class PluginTests
 
     IEnumerable<object> Companies => act.ActFramework.Contacts.All.Select(contact => contact["COMPANY"]);
 
-    /// <summary>Clicks the plugin's command; once its dialog shows, works it, then closes it.</summary>
+    /// <summary>Logs on and clicks the plugin's command; once its dialog shows, works it, then closes it.</summary>
     void WithDialog(Action<Form> work)
     {
+        act.Logon();
         Exception failure = null;
         var timer = new Timer { Interval = 10 };
         timer.Tick += (s, e) =>
@@ -55,7 +56,6 @@ public class PluginTests
     List<string> Append(string field, string value, int[] cancelAfter, params DialogResult[] answers)
     {
         var asked = new List<string>();
-        act.Logon();
         WithDialog(dialog =>
         {
             var fields = (ComboBox)dialog.Controls["ComboBox"];
@@ -122,7 +122,6 @@ public class PluginTests
     [Fact]
     public void CommandClick_OpensTheDialogModally()
     {
-        act.Logon();
         bool modal = false;
         WithDialog(dialog => modal = dialog.Modal);
         Assert.True(modal);
@@ -131,7 +130,6 @@ public class PluginTests
     [Fact]
     public void DialogOpens_TitledWithTheWritableFieldsOfItsTypesSorted_ActionOff()
     {
-        act.Logon();
         WithDialog(dialog =>
         {
             var fields = (ComboBox)dialog.Controls["ComboBox"];
@@ -145,7 +143,6 @@ public class PluginTests
     [Fact]
     public void FieldChoice_OffersThePickListOfTheFieldOnly()
     {
-        act.Logon();
         WithDialog(dialog =>
         {
             var fields = (ComboBox)dialog.Controls["ComboBox"];
@@ -159,7 +156,6 @@ public class PluginTests
     [Fact]
     public void Value_TurnsTheActionOnWhileNotEmpty()
     {
-        act.Logon();
         WithDialog(dialog =>
         {
             dialog.Controls["_Condition"].Text = "x";
