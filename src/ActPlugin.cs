@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Act.UI;
-using eyHHqu3R3CkHLFxQag;
 using Localization;
 using Act.UI.Core;
 using System.Runtime.CompilerServices;
@@ -136,7 +135,7 @@ namespace Append2Field
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetResourceString(int index)
         {
-            return (string)v9uUsljMVyaHmhyw1X.b98CpZ0yhE(index);
+            return StringTable.GetString(index);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

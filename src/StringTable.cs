@@ -1,13 +1,13 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace eyHHqu3R3CkHLFxQag
+namespace Append2Field
 {
     /// <summary>The plugin's string table, read by index.</summary>
-    internal class v9uUsljMVyaHmhyw1X
+    internal class StringTable
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object b98CpZ0yhE(int index)
+        internal static string GetString(int index)
         {
             switch (index)
             {
