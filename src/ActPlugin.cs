@@ -141,7 +141,7 @@ namespace Append2Field
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetButtonCaption()
         {
-            return (string)LocalizedStrings.GetLocalizedString();
+            return (string)LocalizedStrings.GetPluginName();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

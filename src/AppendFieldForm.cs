@@ -61,7 +61,7 @@ namespace Append2Field
 
             _CurrentContactList = (Act.Framework.Contacts.ContactList) _ActApplication.ApplicationState.CurrentContactList;
 
-            if (MessageBox.Show(string.Format(LocalizedStrings.GetPrimaryText(), _CurrentContactList.Count), LocalizedStrings.GetLocalizedString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (MessageBox.Show(string.Format(LocalizedStrings.GetConfirmUpdateText(), _CurrentContactList.Count), LocalizedStrings.GetPluginName(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 value = cb_Condition.Text;
                 _IsCancel = false;
@@ -78,7 +78,7 @@ namespace Append2Field
 
                         if (_IsCancel)
                         {
-                            if (MessageBox.Show(LocalizedStrings.GetSecondaryText(), LocalizedStrings.GetLocalizedString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                            if (MessageBox.Show(LocalizedStrings.GetConfirmCancelText(), LocalizedStrings.GetPluginName(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                             {
                                 this.SetProgressbarDefault();
                                 return;
@@ -90,7 +90,7 @@ namespace Append2Field
                     }
                     catch (Exception exception)
                     {
-                        if (MessageBox.Show(LocalizedStrings.GetTertiaryText() + "Record error! Do you want to cancel? " + exception.Message, LocalizedStrings.GetLocalizedString(), MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == DialogResult.Yes)
+                        if (MessageBox.Show(LocalizedStrings.GetRecordErrorText() + "Record error! Do you want to cancel? " + exception.Message, LocalizedStrings.GetPluginName(), MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == DialogResult.Yes)
                         {
                             this.SetProgressbarDefault();
                             return;
@@ -98,7 +98,7 @@ namespace Append2Field
                     }
                 }
 
-                MessageBox.Show(LocalizedStrings.GetQuaternaryText(), LocalizedStrings.GetLocalizedString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show(LocalizedStrings.GetChangesSavedText(), LocalizedStrings.GetPluginName(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.Close();
             }
                
@@ -189,7 +189,7 @@ namespace Append2Field
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AppendFieldForm_Load(object sender, EventArgs e)
         {
-            this.Text = LocalizedStrings.GetLocalizedString();
+            this.Text = LocalizedStrings.GetPluginName();
             _ActApplication = ActApplication.Instance;
 
             foreach (MutableEntityFieldDescriptor fieldDescriptorContact in _ActApplication.ActFramework.Contacts.GetMutableEntityFieldDescriptors())

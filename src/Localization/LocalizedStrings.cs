@@ -7,7 +7,7 @@ namespace Localization
     internal static class LocalizedStrings
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string GetLocalizedString()
+        internal static string GetPluginName()
         {
             return "Append to Field Value Plugin";
         }
@@ -20,25 +20,25 @@ namespace Localization
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string GetPrimaryText()
+        internal static string GetConfirmUpdateText()
         {
             return "Are you sure you want to update the {0} contacts in this contact list?";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string GetSecondaryText()
+        internal static string GetConfirmCancelText()
         {
             return "Canceling will keep the changes already made.\n\nAre you sure you want to cancel?";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string GetTertiaryText()
+        internal static string GetRecordErrorText()
         {
             return "There was an error processing a contact.\n\n";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string GetQuaternaryText()
+        internal static string GetChangesSavedText()
         {
             return "Changes Saved You can now close this window.";
         }
