@@ -79,18 +79,18 @@ namespace Append2Field
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void RegTextCommandButton(string parent, string cmdCaption, Icon icon, bool isSep, CommandHandler cmdHandler)
+        void RegTextCommandButton(string cmdName, string cmdCaption, Icon icon, bool isSep, CommandHandler cmdHandler)
         {
             CommandBarButton button;
             try
             {
-                if (RegMainMenu(parent))
+                if (IsMenuRegistered(cmdName))
                 {
-                    UnRegMenu(parent);
+                    UnRegMenu(cmdName);
                 }
-                object cbGroup = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(parent)];
+                object cbGroup = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)];
 
-                button = new CommandBarButton(cmdCaption, cmdCaption, null, parent, null, null);
+                button = new CommandBarButton(cmdCaption, cmdCaption, null, cmdName, null, null);
                 button.DisplayStyle = CommandBarControl.ItemDisplayStyle.TextOnly;
                 if (icon != null)
                 {
@@ -98,7 +98,7 @@ namespace Append2Field
                 }
 
                 button.HasSeparator = isSep;
-                Application.RegisterCommand(parent, cmdHandler, RegisterType.Global);
+                Application.RegisterCommand(cmdName, cmdHandler, RegisterType.Global);
                 ((CommandBarControl)cbGroup).AddSubItem(button);
                 m_lstButtonsBindingViews.Add(button);
             }
@@ -106,25 +106,25 @@ namespace Append2Field
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool RegMainMenu(string cmdName)
+        bool IsMenuRegistered(string cmdName)
         {
             return Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[cmdName] != null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        string ParentStr(string parent)
+        string ParentStr(string cmdName)
         {
-            return (string)parent.Substring(0, parent.LastIndexOf(GetResourceString(292)));
+            return (string)cmdName.Substring(0, cmdName.LastIndexOf(GetResourceString(292)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UnRegMenu(string parent)
+        void UnRegMenu(string cmdName)
         {
-            Application.RevokeCommand(parent);
+            Application.RevokeCommand(cmdName);
 
             CommandBarControl ctlMenu;
-            ctlMenu = (CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[parent];
-            ((CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(parent)]).RemoveSubItem(ctlMenu);
+            ctlMenu = (CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[cmdName];
+            ((CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)]).RemoveSubItem(ctlMenu);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
