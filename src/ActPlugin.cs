@@ -88,7 +88,7 @@ namespace Append2Field
                 {
                     UnRegMenu(cmdName);
                 }
-                object cbGroup = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)];
+                CommandBarControl cbGroup = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)];
 
                 button = new CommandBarButton(cmdCaption, cmdCaption, null, cmdName, null, null);
                 button.DisplayStyle = CommandBarControl.ItemDisplayStyle.TextOnly;
@@ -99,7 +99,7 @@ namespace Append2Field
 
                 button.HasSeparator = isSep;
                 Application.RegisterCommand(cmdName, cmdHandler, RegisterType.Global);
-                ((CommandBarControl)cbGroup).AddSubItem(button);
+                cbGroup.AddSubItem(button);
                 m_lstButtonsBindingViews.Add(button);
             }
             catch { }
@@ -114,7 +114,7 @@ namespace Append2Field
         [MethodImpl(MethodImplOptions.NoInlining)]
         string ParentStr(string cmdName)
         {
-            return (string)cmdName.Substring(0, cmdName.LastIndexOf(GetResourceString(292)));
+            return cmdName.Substring(0, cmdName.LastIndexOf(GetResourceString(292)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -123,8 +123,8 @@ namespace Append2Field
             Application.RevokeCommand(cmdName);
 
             CommandBarControl ctlMenu;
-            ctlMenu = (CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[cmdName];
-            ((CommandBarControl)Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)]).RemoveSubItem(ctlMenu);
+            ctlMenu = Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[cmdName];
+            Application.Explorer.CommandBarCollection[GetResourceString(258)].ControlCollection[ParentStr(cmdName)].RemoveSubItem(ctlMenu);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -141,13 +141,13 @@ namespace Append2Field
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetButtonCaption()
         {
-            return (string)LocalizedStrings.GetPluginName();
+            return LocalizedStrings.GetPluginName();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Icon GetButtonIcon()
         {
-            return (Icon)LocalizedStrings.GetIcon();
+            return LocalizedStrings.GetIcon();
         }
 
 

@@ -1,5 +1,4 @@
 using Act.Framework;
-using Act.Framework.ComponentModel;
 using Act.Framework.Database;
 using Act.Framework.MutableEntities;
 using Act.UI;
@@ -59,7 +58,7 @@ namespace Append2Field
         {
             string value;
 
-            _CurrentContactList = (Act.Framework.Contacts.ContactList) _ActApplication.ApplicationState.CurrentContactList;
+            _CurrentContactList = _ActApplication.ApplicationState.CurrentContactList;
 
             if (MessageBox.Show(string.Format(LocalizedStrings.GetConfirmUpdateText(), _CurrentContactList.Count), LocalizedStrings.GetPluginName(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
@@ -108,9 +107,7 @@ namespace Append2Field
         private void UpDateCurrentRecord(string stringValue, MutableEntityFieldDescriptor fieldDescriptorContact, Act.Framework.Contacts.Contact contact)
         {
             stringValue = this.GetStringValue(fieldDescriptorContact.GetValue(contact)) + stringValue;
-            DBFieldDescriptor descriptor = (DBFieldDescriptor) fieldDescriptorContact;
-            FieldDataType aCTFieldType = descriptor.ACTFieldType;
-            switch (aCTFieldType)
+            switch (fieldDescriptorContact.ACTFieldType)
             {
                 case FieldDataType.Float:
                 case FieldDataType.Currency:
@@ -244,8 +241,7 @@ namespace Append2Field
         {
             MutableEntityFieldDescriptor fieldDescriptorContact = (MutableEntityFieldDescriptor)cb_EntityFields.SelectedItem;
             cb_Condition.Items.Clear();
-            FieldDataType aCTFieldType = fieldDescriptorContact.ACTFieldType;
-            switch (aCTFieldType)
+            switch (fieldDescriptorContact.ACTFieldType)
             {
                 case FieldDataType.YesNo:
                     {

@@ -100,32 +100,19 @@ namespace Act.Framework.PickLists
     }
 }
 
-namespace Act.Framework.ComponentModel
-{
-    /// <summary>A property of a database record, with the type of its field.</summary>
-    public abstract class DBFieldDescriptor : PropertyDescriptor
-    {
-        protected DBFieldDescriptor(string name) : base(name, null)
-        {
-        }
-
-        public abstract FieldDataType ACTFieldType { get; }
-    }
-}
-
 namespace Act.Framework.MutableEntities
 {
     /// <summary>A contact field, read and edited on a contact.</summary>
-    public class MutableEntityFieldDescriptor : ComponentModel.DBFieldDescriptor
+    public class MutableEntityFieldDescriptor : PropertyDescriptor
     {
         readonly FieldDescriptor field;
 
-        public MutableEntityFieldDescriptor(FieldDescriptor field) : base(field.Name)
+        public MutableEntityFieldDescriptor(FieldDescriptor field) : base(field.Name, null)
         {
             this.field = field;
         }
 
-        public override FieldDataType ACTFieldType => field.ACTFieldType;
+        public FieldDataType ACTFieldType => field.ACTFieldType;
         public string ColumnName => field.ColumnName;
         public override bool IsReadOnly => field.IsReadOnly;
         public override Type ComponentType => typeof(Contact);

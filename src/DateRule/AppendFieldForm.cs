@@ -174,7 +174,7 @@ namespace Append2Field.DateRule
             }
 
             //get the users input
-            valueToAppend = (string)valueToAppendComboBox.Text;
+            valueToAppend = valueToAppendComboBox.Text;
             _cancel = false;
             ShowProgress();
             progressBar.Maximum = _cl.Count ;
